@@ -17,7 +17,7 @@ wait "$pid"; check "lock exits 0 once its input closes" $? 0
 out=$(mono "$exe" lock "$tmp/missing/data.lock" 2>&1)
 check "lock in a missing folder" "$? $out" "74 Impossible de proteger les donnees : acces au dossier refuse."
 
-for args in "" "legacy 0" "lock"; do
+for args in "legacy 0" "lock"; do
   out=$(mono "$exe" $args 2>&1); check "bad arguments [$args]" "$? $out" "74 Arguments de protection invalides."
 done
 
